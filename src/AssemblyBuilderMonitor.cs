@@ -29,6 +29,11 @@ namespace EldeRen.Builder
 			}
 		}
 
+		public void Msg(MessageType type, string s)
+		{
+			Msg((int)type, s, 0, 0);
+		}
+
 		public void MsgBuildPlan(ObjectBuildDescription target, CalledObjectCollection sourcesToInclude, PlatformBuilder platformBuilder)
 		{
 			// Copy-only descriptions are neither printed nor counted as built.

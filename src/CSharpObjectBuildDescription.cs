@@ -60,9 +60,7 @@ namespace EldeRen.Builder
           isTarget = false;
         }
 
-        // && binds tighter than ||, so this reads (isMain && CLINE) || CUTILITY: a CUTILITY main
-        // type gives an exe even when isMain is false.
-        if (isMain && mainType == "CLINE" || mainType == "CUTILITY")
+        if (isMain && (mainType == "CLINE" || mainType == "CUTILITY"))
         {
           targetType = TARGET_EXE;
           if (mainType == "CUTILITY")
@@ -506,7 +504,7 @@ namespace EldeRen.Builder
                         {
                             // Each .cs source's own references are loaded so the combined project
                             // compiles with all of them.
-                            ObjectReferenceCollection objReferences = ab.LoadObject(line).References;
+                            ArrayList objReferences = ab.LoadObject(line).References;
                             foreach (ObjectReference reference in objReferences)
                             {
                                 obj.addReference(reference);
@@ -635,14 +633,15 @@ namespace EldeRen.Builder
         template = template.Replace("{AssemblyName}", obj.AssemblyShortName);
         if (protobuffers != null )
         {
+                // The template line that holds the placeholders is repeated for each protobuffer.
+                string protoLine = template.Split('\n').First(line => line.Contains("{Protobuffer}"));
+                StringBuilder protoLines = new StringBuilder();
                 foreach (CalledObject pro in protobuffers)
                 {
                     string protoName = pro.SourceName;
-                    // Replace swaps every placeholder on the first pass, so later protobuffers
-                    // find no placeholder left and only the first one ends up in the project.
-                    template = template.Replace("{Protobuffer}", "$(WebDirectory)\\proto\\" +  protoName + ".proto");
-                    template = template.Replace("{ProtobufferShort}", protoName + ".proto");
+                    protoLines.Append(protoLine.Replace("{Protobuffer}", "$(WebDirectory)\\proto\\" +  protoName + ".proto").Replace("{ProtobufferShort}", protoName + ".proto") + "\n");
                 }
+                template = template.Replace(protoLine + "\n", protoLines.ToString());
         }
         else
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.IO;
 namespace EldeRen.Builder
 {
 	/// <summary>
@@ -79,6 +80,50 @@ namespace EldeRen.Builder
 		public string IO
 		{
 			get { return io; }
+		}
+	}
+
+	/// <summary>
+	/// Copy-only description, the C# twin of JavaCopyObjectBuildDescription: its source is the
+	/// trimmed name and its target is that name under targetPath.
+	/// </summary>
+	public class CSharpCopyObjectBuildDescription : CSharpObjectBuildDescriptionBase
+	{
+		private string targetPath;
+
+		public CSharpCopyObjectBuildDescription(CSharpPlatformBuilder platformBuilder, ObjectReferenceType type, string targetPath) : base(platformBuilder, type)
+		{
+			this.targetPath = targetPath;
+		}
+
+		/// <summary>
+		/// Reads no state file; it only records the name.
+		/// </summary>
+		public override bool Load(string objName, string path, AssemblyBuilderMonitor monitor, ObjectNamesStore objNames,
+			MainInfoStore mains, BuildType assemblyBuildType, bool isWebGenerator, bool checkGenerate, string staticPath)
+		{
+			this.name = objName;
+			return true;
+		}
+
+		protected override string buildTargetName(string name, string targetType)
+		{
+			return Path.Combine(targetPath, name.Trim());
+		}
+
+		protected override string buildSourceName(string name)
+		{
+			return name.Trim();
+		}
+
+		/// <summary>
+		/// Copies the source to the target; a CopyIfExists whose source is missing copies nothing.
+		/// </summary>
+		public override bool Make(CalledObjectCollection sourcesToInclude, string appNameSpace, BuildType assemblyBuildType, string infoFileName)
+		{
+			if (ReferenceType != ObjectReferenceType.CopyIfExists || File.Exists(SourceName))
+				addFileToCopy(SourceName, AssemblyName);
+			return copyFiles();
 		}
 	}
 }

@@ -91,9 +91,7 @@ namespace EldeRen.Builder
 			base.StartBuild(obd, mainInfo, isReorg);
 			obd.Force = false;
 			addObjectToCompile(obd, mainInfo, isReorg);
-            // An empty additionalClasses still splits into one empty entry, which becomes a leaf
-            // reference with an empty name.
-            foreach (string classAdd in additionalClasses.Split(new char[] { ';' }))
+            foreach (string classAdd in additionalClasses.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 obd.addReference(new ObjectReference(classAdd, ObjectReferenceType.Leaf));
             }
@@ -109,7 +107,8 @@ namespace EldeRen.Builder
 			this.getMainCallTree(isReorg);
 			string mainName;
 			string fileName = this.compilePath + @"..\state\state" + generatorNo + "_" + modelNo + "_";
-			foreach (string aria in Directory.GetFiles(this.compilePath + @"..\state", "*.ari"))
+			// Where GetFiles joins folder and file with '/', the name is read with backslashes.
+			foreach (string aria in Array.ConvertAll(Directory.GetFiles(this.compilePath + @"..\state", "*.ari"), f => f.Replace('/', '\\')))
 			{
 				if (aria.Contains(fileName)){
 						mainName = aria.Remove(aria.LastIndexOf(".ari")).Replace(fileName, "");

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.IO;
+using Jalnora.Common.Collections;
+
+namespace EldeRen.Builder
+{
+	/// <summary>
+	/// Settings shared by the whole build: the MSBuild flags that the host sets and the properties
+	/// of the last info file read.
+	/// </summary>
+	public static class GxBaseBuilder
+	{
+		public static bool CompileWithMSBuild;
+		public static bool CompileWithMSBuildFromXML;
+		public static Dictionary<string, string> properties;
+
+		/// <summary>
+		/// True when source was written after target.
+		/// </summary>
+		public static bool checkTime(string target, string source)
+		{
+			return File.GetLastWriteTime(source) > File.GetLastWriteTime(target);
+		}
+	}
+
+	public static class CsprojBuilder
+	{
+		/// <summary>
+		/// The content hash of each project or settings file written, keyed by file name.
+		/// </summary>
+		public static LRUDictionary<string, byte[]> ProjectHashes = new LRUDictionary<string, byte[]>(100, System.StringComparer.Ordinal);
+	}
+}
