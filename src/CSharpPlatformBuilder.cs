@@ -71,7 +71,7 @@ namespace EldeRen.Builder
 			if (GxBaseBuilder.CompileWithMSBuild)
 			{
 				string project = Path.Combine(Path.Combine(CSharpBuilderHelper.BUILD_DIR, fileName), CSharpBuilderHelper.CsprojFullName(fullName));
-				exitCode = exec(getenv("MSBUILD", "msbuild"), project, wd, out output);
+				exitCode = exec(getenv("MSBUILD", "msbuild"), "\"" + project + "\"", wd, out output);
 			}
 			else
 				exitCode = exec(getenv("CSC", "csc"), "@" + fileName + ".rsp", wd, out output);

@@ -1,0 +1,10 @@
+namespace Acme
+{
+	public class pcalcb
+	{
+		public string execute()
+		{
+			return "pcalcb";
+		}
+	}
+}

@@ -1,0 +1,1 @@
+var ucsub = 1;
