@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Jalnora.Common.Collections;
 
 namespace EldeRen.Builder
 {
@@ -21,13 +20,5 @@ namespace EldeRen.Builder
 		{
 			return File.GetLastWriteTime(source) > File.GetLastWriteTime(target);
 		}
-	}
-
-	public static class CsprojBuilder
-	{
-		/// <summary>
-		/// The content hash of each project or settings file written, keyed by file name.
-		/// </summary>
-		public static LRUDictionary<string, byte[]> ProjectHashes = new LRUDictionary<string, byte[]>(100, System.StringComparer.Ordinal);
 	}
 }

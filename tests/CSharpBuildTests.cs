@@ -20,7 +20,9 @@ namespace EldeRen.Builder.Tests
 		{
 			using (Model model = new Model("csharp"))
 			{
-				Assert.True(model.Builder().Build("amain", "exe"));
+				bool result = false;
+				Assert.Contains("** Build plan for amain", Model.Console(() => result = model.Builder().Build("amain", "exe")));
+				Assert.True(result);
 				string[] rsp = File.ReadAllLines("amain.rsp");
 				Assert.Equal(new string[] { "/target:exe", "/r:GxBaseBuilder.dll", @"/out:bin\amain.exe" }, rsp.Take(3));
 				Assert.Equal(new string[] { "amain.cs", "pcalca.cs", "pcalcb.cs" }, rsp.Skip(3).OrderBy(line => line));
