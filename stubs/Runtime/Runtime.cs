@@ -17,13 +17,24 @@ namespace EldeRen.Utils
 	{
 		/// <summary>
 		/// Loads bin\<assembly>.dll, creates the type with the constructor arguments and calls the
-		/// method; out and ref values come back in the arguments array.
+		/// method, each argument that is not null converted to its parameter's type (for out and
+		/// ref, the type referred to); out and ref values come back in the arguments array.
 		/// </summary>
 		public static void Execute(string assemblyName, string typeName, object[] constructorArgs, string methodName, object[] args)
 		{
 			Assembly assembly = Assembly.LoadFrom(Path.Combine("bin", assemblyName + ".dll"));
 			object instance = System.Activator.CreateInstance(assembly.GetType(typeName, true), constructorArgs);
-			instance.GetType().GetMethod(methodName).Invoke(instance, args);
+			MethodInfo method = instance.GetType().GetMethod(methodName);
+			ParameterInfo[] parameters = method.GetParameters();
+			for (int i = 0; args != null && i < args.Length && i < parameters.Length; i++)
+			{
+				System.Type type = parameters[i].ParameterType;
+				if (type.IsByRef)
+					type = type.GetElementType();
+				if (args[i] != null && !type.IsInstanceOfType(args[i]))
+					args[i] = System.Convert.ChangeType(args[i], type);
+			}
+			method.Invoke(instance, args);
 		}
 	}
 }
