@@ -148,6 +148,8 @@ namespace EldeRen.Builder
 			string fileName;
             foreach (var file in callTreeElements)
             {
+                if (file.Length == 0)
+                    continue;
                 // Call tree entries use dots, but mains are looked up by lowercase backslash path.
                 fileName = mainInfo.GetMainName(file.Replace(".",@"\").ToLower());
                 if (fileName != null && fileName.Replace(@"\",".").Equals(compileFile))

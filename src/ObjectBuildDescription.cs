@@ -234,8 +234,8 @@ namespace EldeRen.Builder
 						string letter = classLetter((string)pred[3], false, isWebGenerator);
 						if (letter.Length != 0)
 						{
-							objName = objNames.FindName(letter, (string)pred[4], monitor, checkGenerate);
-							if (objName.Length > 0)
+							string calledName = objNames.FindName(letter, (string)pred[4], monitor, checkGenerate);
+							if (calledName.Length > 0)
 							{
 								// A main object called from here is referenced by its main-class
 								// letter plus its short name, unless it is a web or transaction
@@ -246,17 +246,17 @@ namespace EldeRen.Builder
 									if (mainClsNum != "web" && mainClsNum != "trn")
 									{
 										string objectPrefix, shortObjectNameOrg;
-										Utils.ParseName(objName, out objectPrefix, out shortObjectNameOrg);
+										Utils.ParseName(calledName, out objectPrefix, out shortObjectNameOrg);
 										if (objectPrefix.Length > 0)
 											source = objectPrefix + classLetter((string)pred[3], true, isWebGenerator) + shortObjectNameOrg;
 										else
-											source = classLetter((string)pred[3], true, isWebGenerator) + objName;
+											source = classLetter((string)pred[3], true, isWebGenerator) + calledName;
 									}
 									else
-										source = objName;
+										source = calledName;
 								}
 								else
-									source = objName;
+									source = calledName;
 								isBCRef = isBusinessComponentReference((string)pred[3]);
 								// Business component references point at the name with an "_bc"
 								// suffix.
@@ -309,8 +309,8 @@ namespace EldeRen.Builder
 					{
 						s = (string)pred[0];
 						for (int i = 1; i < pred.Count - 1; i++)
-							s = s + (string)pred[i] + ", ";
-						s = s + (string)pred[pred.Count - 1] + ")";
+							s = s + pred[i] + ", ";
+						s = s + pred[pred.Count - 1] + ")";
 					}
 					else
 						s = obj as string;

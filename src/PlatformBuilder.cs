@@ -66,17 +66,19 @@ namespace EldeRen.Builder
 		/// </summary>
 		public int exec(string file, string args, string wd, out string output)
 		{
-			Process p = new Process();
-			p.StartInfo.FileName = file;
-			p.StartInfo.Arguments = args;
-			p.StartInfo.WorkingDirectory = wd;
-			p.StartInfo.CreateNoWindow = true;
-			p.StartInfo.UseShellExecute = false;
-			p.StartInfo.RedirectStandardOutput = true;
-			p.Start();
-			output = p.StandardOutput.ReadToEnd();
-			p.WaitForExit();
-			return p.ExitCode;
+			using (Process p = new Process())
+			{
+				p.StartInfo.FileName = file;
+				p.StartInfo.Arguments = args;
+				p.StartInfo.WorkingDirectory = wd;
+				p.StartInfo.CreateNoWindow = true;
+				p.StartInfo.UseShellExecute = false;
+				p.StartInfo.RedirectStandardOutput = true;
+				p.Start();
+				output = p.StandardOutput.ReadToEnd();
+				p.WaitForExit();
+				return p.ExitCode;
+			}
 		}
 
 		public string getenv(string name)

@@ -58,6 +58,18 @@ namespace EldeRen.Builder.Tests
 		}
 
 		[Fact]
+		public void AStateEntryThatThrowsIsLoggedAndTheBuildGoesOn()
+		{
+			using (Model model = new Model("csharp"))
+			{
+				File.AppendAllText("../state/state12_1_pcalca.ari", "ij_object_dependency(pcalca, [x], [y], [pcalcb, [w]], 2).\n");
+				bool result = false;
+				Assert.Contains("Could not process pcalca", Model.Console(() => result = model.Builder().Build("amain", "exe")));
+				Assert.True(result);
+			}
+		}
+
+		[Fact]
 		public void CompileErrorFailsTheBuildAndShowsTheCompilerOutput()
 		{
 			using (Model model = new Model("csharp"))
