@@ -14,7 +14,7 @@ namespace EldeRen.Builder
     /// Generator number compared with the "Generator" property and generatorNo to detect the net
     /// core generator.
     /// </summary>
-    const int NetCoreGeneratorNo = 41;
+    internal const int NetCoreGeneratorNo = 41;
 
   	public CSharpObjectBuildDescription() : base()
     {

@@ -31,7 +31,7 @@ namespace EldeRen.Builder
 		public CSharpPlatformBuilder(short generatorNo, string staticPath, string infoFileName, Dictionary<string, string> bldConfigOptions,
 				bool isReorg, ListDictionary vars, AssemblyBuilderMonitor monitor) : base(vars)
 		{
-			this.isNetCore = generatorNo == 41;
+			this.isNetCore = generatorNo == CSharpObjectBuildDescription.NetCoreGeneratorNo;
 			this.isWebApp = !isReorg;
 			this.staticPath = staticPath;
 			this.infoFileName = infoFileName;

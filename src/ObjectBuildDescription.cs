@@ -121,7 +121,7 @@ namespace EldeRen.Builder
 			if (parse == null || parse.Count == 0)
 			{
 				if (monitor != null)
-					monitor.Msg(3, "State loader: Loading " + path + "...not found", 1, -1);
+					monitor.Msg((int)MessageType.Debug, "State loader: Loading " + path + "...not found", 1, -1);
 				name = objName;
 				if (needCurrentObjectReference())
 					addReference(References, new ObjectReference(name, ObjectReferenceType.InnerRef));
@@ -130,7 +130,7 @@ namespace EldeRen.Builder
 			if (monitor != null)
 			{
 				monitor.stateLoadCount = monitor.stateLoadCount + 1;
-				monitor.Msg(3, "State loader: Loading " + path + "...found", 1, -1);
+				monitor.Msg((int)MessageType.Debug, "State loader: Loading " + path + "...found", 1, -1);
 			}
 			// An entry is either a bare fact string (a flag) or a list whose first item is the
 			// predicate name with its open parenthesis.

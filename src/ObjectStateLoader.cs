@@ -21,7 +21,7 @@ namespace EldeRen.Builder
 			loadedTypes = "";
 		}
 		/// <summary>
-		/// Loads the class catalog on first use; an unknown or empty name gives "" and a level 3
+		/// Loads the class catalog on first use; an unknown or empty name gives "" and a Debug
 		/// message.
 		/// </summary>
 		public string FindName(string objClass, string id, AssemblyBuilderMonitor monitor, bool checkGenerate)
@@ -34,7 +34,7 @@ namespace EldeRen.Builder
 			{
 				string s = "Object [" + objClass + "," + id + "] was not generated or GX?PRO??.??? does not exist";
 				if (monitor != null)
-					monitor.Msg(3, s, 0, 0);
+					monitor.Msg((int)MessageType.Debug, s, 0, 0);
 				return "";
 			}
 		}
