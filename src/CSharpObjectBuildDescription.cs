@@ -472,9 +472,6 @@ namespace EldeRen.Builder
         string relativeSourceName = co.SourceName.Trim(); // Relative path is sourceName and sources are fully qualified now
         if ( relativeSourceName.Length > 0)
         {
-          string key = co.ClassName;
-          
-          ObjectCalledInfo info	= (ObjectCalledInfo) objCalledInfoStore[key];
           sw.WriteLine(relativeSourceName);
         }
       }
@@ -570,8 +567,7 @@ namespace EldeRen.Builder
             buildDir = Path.Combine(buildDir, subDir);
         }
 
-        string devName = null;
-        devName = Path.Combine(buildDir, projectNameWithExt);
+        string devName = Path.Combine(buildDir, projectNameWithExt);
 
         if (!Directory.Exists(buildDir))
         {
@@ -646,7 +642,6 @@ namespace EldeRen.Builder
         else
         {
             template = template.Replace("{Protobuffer}", "$(WebDirectory)\\proto\\" + obj.AssemblyShortName + ".proto");
-            template = template.Replace("{Protobuffer}", "$(WebDirectory)\\proto\\" + obj.AssemblyShortName + ".proto");
             template = template.Replace("{ProtobufferShort}", obj.AssemblyShortName + ".proto");
         }
         template = template.Replace("{OfficeSupport}", sourcesToInclude.OfficeSupport.ToString().ToLower());
@@ -656,7 +651,7 @@ namespace EldeRen.Builder
         template = template.Replace("{SearchSupport}", sourcesToInclude.SearchableSupport.ToString().ToLower());
         if (!String.IsNullOrEmpty(sourcesToInclude.PdfLibrary))
         {
-            template = template.Replace("{PdfLibrary}", sourcesToInclude.PdfLibrary.ToString().ToLower());
+            template = template.Replace("{PdfLibrary}", sourcesToInclude.PdfLibrary.ToLower());
         }
         else
         {
@@ -729,7 +724,7 @@ namespace EldeRen.Builder
         {
             // Libraries copy lock-file assemblies only when they have external package references;
             // exes always do.
-            copyLocalLockFileAssemblies = string.IsNullOrEmpty(extPackageReferences) ? false : true;
+            copyLocalLockFileAssemblies = !string.IsNullOrEmpty(extPackageReferences);
         }
         template = template.Replace("{CopyLocalLockFileAssemblies}", copyLocalLockFileAssemblies.ToString().ToLower());
         template = template.Replace("{ExternalPackageReference}", extPackageReferences);
@@ -854,7 +849,7 @@ namespace EldeRen.Builder
                             string packageVersion = (string)reference.Arguments;
                             assemblyReference.AppendLine(BuildPackageReference(packageName, packageVersion));
                             extPackagesAdded.Add(packageName);
-                        };
+                        }
                     }
                 }
             }

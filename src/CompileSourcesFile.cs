@@ -21,7 +21,7 @@ namespace EldeRen.Builder
             AssemblyBuilder bld = null;
             try
             {
-                bld = new AssemblyBuilder(varList, generator, (short)1, isReorg);
+                bld = new AssemblyBuilder(varList, generator, 1, isReorg);
             }
             catch (Exception e)
             {

@@ -92,7 +92,7 @@ namespace EldeRen.Builder
 				MainInfoStore mains, BuildType assemblyBuildType, bool isWebGenerator, bool isNetDeveloperMenu, string staticPath)
 		{	
 			this.name = objName;
-			return !(this.ReferenceType == ObjectReferenceType.Root) ? true :
+			return this.ReferenceType != ObjectReferenceType.Root ||
 					base.Load(objName, path, monitor, objNames, mains, assemblyBuildType, isWebGenerator, isNetDeveloperMenu, staticPath);
 		}
 

@@ -74,8 +74,7 @@ namespace EldeRen.Builder
 			{
 				if (string.IsNullOrEmpty(objGuid))
 				{
-					Guid oEmpty = Guid.Empty;
-					return oEmpty.ToString();
+					return Guid.Empty.ToString();
 				}
 				return objGuid;
 			}

@@ -29,7 +29,7 @@ namespace EldeRen.Builder
 			loadGXP(objClass, checkGenerate);
 			string r = (string)objNames[typeAndId(objClass, id)];
 			if (r != null && r.Length > 0)
-				return (string)objNames[typeAndId(objClass, id)];
+				return r;
 			else
 			{
 				string s = "Object [" + objClass + "," + id + "] was not generated or GX?PRO??.??? does not exist";
@@ -202,7 +202,7 @@ namespace EldeRen.Builder
 					string sdtExternalObjectId = (string)sdt[2];
 					if (externalObjectPackages.ContainsKey(sdtExternalObjectId) && !sdtExternalObjectPackages.Contains(sdtExternalObjectId))
 					{
-						sdtExternalObjectPackages.Add((string)sdt[2]);
+						sdtExternalObjectPackages.Add(sdtExternalObjectId);
 					}
 				}
 			}
