@@ -567,7 +567,7 @@ namespace EldeRen.Builder
             buildDir = Path.Combine(buildDir, subDir);
         }
 
-        string devName = Path.Combine(buildDir, projectNameWithExt);
+        string configFile = Path.Combine(buildDir, projectNameWithExt);
 
         if (!Directory.Exists(buildDir))
         {
@@ -575,9 +575,9 @@ namespace EldeRen.Builder
         }
 
         // Same hash check as for csproj files, so unchanged settings files keep their timestamps.
-        if (!FilesAreEqual_Hash(new FileInfo(devName), content))
+        if (!FilesAreEqual_Hash(new FileInfo(configFile), content))
         {
-            File.WriteAllText(devName, content);
+            File.WriteAllText(configFile, content);
         }
     }
 

@@ -52,10 +52,10 @@ namespace EldeRen.Builder
 				{
 					// File.Copy does not create folders, so the destination's parent folder is
 					// created first.
-					string d = Directory.GetParent(fileTo).FullName;
-					if (!Directory.Exists(d))
+					string parentFolder = Directory.GetParent(fileTo).FullName;
+					if (!Directory.Exists(parentFolder))
 					{
-						Directory.CreateDirectory(d);
+						Directory.CreateDirectory(parentFolder);
 					}
 					platformBuilder.monitor.Msg(MessageType.Debug, "Copying: " + fileFrom + " to " + fileTo);
 					File.Copy(fileFrom, fileTo, true);

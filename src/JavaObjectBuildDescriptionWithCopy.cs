@@ -41,7 +41,7 @@ namespace EldeRen.Builder
 		/// Reads no state file; it only records the name and clears the stub.
 		/// </summary>
 		public override bool Load(string objName, string path, AssemblyBuilderMonitor monitor, ObjectNamesStore objNames,
-			MainInfoStore mains, BuildType assemblyBuildType, bool isWebGenerator, bool isNetDeveloperMenu, string staticPath)
+			MainInfoStore mains, BuildType assemblyBuildType, bool isWebGenerator, bool checkGenerate, string staticPath)
 		{
 			this.name = objName;
 			this.isTarget = false;
@@ -89,11 +89,11 @@ namespace EldeRen.Builder
 		/// name.
 		/// </summary>
 		public override bool Load(string objName, string path, AssemblyBuilderMonitor monitor, ObjectNamesStore objNames,
-				MainInfoStore mains, BuildType assemblyBuildType, bool isWebGenerator, bool isNetDeveloperMenu, string staticPath)
+				MainInfoStore mains, BuildType assemblyBuildType, bool isWebGenerator, bool checkGenerate, string staticPath)
 		{	
 			this.name = objName;
 			return this.ReferenceType != ObjectReferenceType.Root ||
-					base.Load(objName, path, monitor, objNames, mains, assemblyBuildType, isWebGenerator, isNetDeveloperMenu, staticPath);
+					base.Load(objName, path, monitor, objNames, mains, assemblyBuildType, isWebGenerator, checkGenerate, staticPath);
 		}
 
 		/// <summary>
@@ -117,9 +117,9 @@ namespace EldeRen.Builder
 			}
 			using (TextWriter tw = File.CreateText("CompileSources.txt"))
 			{
-				foreach (String list in resultSources)
+				foreach (String source in resultSources)
 				{
-					tw.WriteLine(list);
+					tw.WriteLine(source);
 				}
 			}
 			return true;
@@ -173,9 +173,9 @@ namespace EldeRen.Builder
 				{
 						if(i !=2 || platformBuilder.distributedExecution || platformBuilder.distributedExecutionWIN)
 					{
-						ArrayList java_fileList = (ArrayList)pred[i];
-						for (int j = 1; j < java_fileList.Count; j++)
-							addReference(this.references, new ObjectReference((string)java_fileList[j], ObjectReferenceType.Leaf));
+						ArrayList fileList = (ArrayList)pred[i];
+						for (int j = 1; j < fileList.Count; j++)
+							addReference(this.references, new ObjectReference((string)fileList[j], ObjectReferenceType.Leaf));
 					}
 
 				}

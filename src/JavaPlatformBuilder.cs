@@ -108,10 +108,10 @@ namespace EldeRen.Builder
 			string mainName;
 			string fileName = this.compilePath + @"..\state\state" + generatorNo + "_" + modelNo + "_";
 			// Where GetFiles joins folder and file with '/', the name is read with backslashes.
-			foreach (string aria in Array.ConvertAll(Directory.GetFiles(this.compilePath + @"..\state", "*.ari"), f => f.Replace('/', '\\')))
+			foreach (string stateFile in Array.ConvertAll(Directory.GetFiles(this.compilePath + @"..\state", "*.ari"), f => f.Replace('/', '\\')))
 			{
-				if (aria.Contains(fileName)){
-						mainName = aria.Remove(aria.LastIndexOf(".ari")).Replace(fileName, "");
+				if (stateFile.Contains(fileName)){
+						mainName = stateFile.Remove(stateFile.LastIndexOf(".ari")).Replace(fileName, "");
 					if (isInMainCallTree(mainName, mainInfo))
 					{
 						obd.addReference(new ObjectReference(mainName, null, ObjectReferenceType.InnerRef, true));

@@ -190,11 +190,11 @@ namespace EldeRen.Builder
 							name = (string)pred[1];
 							if (!Force && needCurrentObjectReference() && !wwsdInstance)
 								addReference(References, new ObjectReference(name, ObjectReferenceType.InnerRef));
-							ArrayList arrayList = (ArrayList)pred[4];
+							ArrayList dependencies = (ArrayList)pred[4];
 							// Item 0 of the dependency list is skipped; only the later items
 							// become references.
-							for (int i = 1; i < arrayList.Count; i++)
-								addReference(References, new ObjectReference((string)arrayList[i], ObjectReferenceType.InnerRef));
+							for (int i = 1; i < dependencies.Count; i++)
+								addReference(References, new ObjectReference((string)dependencies[i], ObjectReferenceType.InnerRef));
 						}
 					}
 					else if ((string)pred[0] == "current_obj_i(")
@@ -241,8 +241,8 @@ namespace EldeRen.Builder
 								// main.
 								if (mains.IsMainObjectByClassId((string)pred[3], (string)pred[4]))
 								{
-									string mainClsNum = mains.convertClsNumToClsName((string)pred[3]);
-									if (mainClsNum != "web" && mainClsNum != "trn")
+									string mainClsName = mains.convertClsNumToClsName((string)pred[3]);
+									if (mainClsName != "web" && mainClsName != "trn")
 									{
 										string objectPrefix, shortObjectNameOrg;
 										Utils.ParseName(calledName, out objectPrefix, out shortObjectNameOrg);

@@ -132,7 +132,7 @@ namespace EldeRen.Builder
 	}
 	public class MainInfoStore
 	{
-		Hashtable mains, mains1, generateObject;
+		Hashtable mains, mainNames, generateObject;
 		Dictionary<string, KeyValuePair<string, string>> externalObjectPackages; //Dictionary<external object, <external object module, pkg name>>
 		HashSet<string>  sdtExternalObjectPackages;
 		private const string SDT_EXTERNAL_OBJECT = "41";
@@ -140,7 +140,7 @@ namespace EldeRen.Builder
 		public MainInfoStore(short modelNo, string mmPath, short generatorNo)
 		{
 			mains = new Hashtable();
-			mains1 = new Hashtable();
+			mainNames = new Hashtable();
 			generateObject = new Hashtable();
 			externalObjectPackages = new Dictionary<string, KeyValuePair<string, string>>();
 			sdtExternalObjectPackages = new HashSet<string>();
@@ -156,26 +156,26 @@ namespace EldeRen.Builder
 			sr.Close();
 			SReader reader = new SReader();
 			reader.LoadStringCollection(sc);
-			foreach (ArrayList pp in reader.Parse())
+			foreach (ArrayList entry in reader.Parse())
 			{
-				// Only mains of this generator are recorded, keyed by class and padded id; mains1
+				// Only mains of this generator are recorded, keyed by class and padded id; mainNames
 				// maps the lower-case object name to its main name.
-				if (((string)pp[0] == "pgm_main_i(") && ((string)((ArrayList)pp[4])[1] == generatorNo.ToString()))
+				if (((string)entry[0] == "pgm_main_i(") && ((string)((ArrayList)entry[4])[1] == generatorNo.ToString()))
 				{
-					mains[mainId((string)pp[1], (string)pp[2])] = true;
-					mains1[((string)pp[3]).ToLower()] = ((string)((ArrayList)pp[4])[2]).ToLower();
+					mains[mainId((string)entry[1], (string)entry[2])] = true;
+					mainNames[((string)entry[3]).ToLower()] = ((string)((ArrayList)entry[4])[2]).ToLower();
 				}
-				if (((string)pp[0] == "pgm_prop_i(") && ((string)pp[4] == "GENERATE"))
+				if (((string)entry[0] == "pgm_prop_i(") && ((string)entry[4] == "GENERATE"))
 				{
-					generateObject[((string)pp[3]).ToLower()] = true;
+					generateObject[((string)entry[3]).ToLower()] = true;
 				}
 			}
-			string extrnalObjectFile = mmPath + "sm" + generatorNo.ToString() + "_" + modelNo.ToString() + ".ari";
+			string externalObjectFile = mmPath + "sm" + generatorNo.ToString() + "_" + modelNo.ToString() + ".ari";
 			// Without the model map file, no external packages are known.
-			if (!File.Exists(extrnalObjectFile))
+			if (!File.Exists(externalObjectFile))
 				return;
 			sc = new StringCollection();
-			using (StreamReader esr = new StreamReader(extrnalObjectFile, System.Text.Encoding.Default))
+			using (StreamReader esr = new StreamReader(externalObjectFile, System.Text.Encoding.Default))
 				while ((s = esr.ReadLine()) != null)
 					if (s.Trim().StartsWith("external_dep_i"))
 						sc.Add(s);
@@ -187,7 +187,7 @@ namespace EldeRen.Builder
 			}
 
 			sc = new StringCollection();
-			using (StreamReader esr = new StreamReader(extrnalObjectFile, System.Text.Encoding.Default))
+			using (StreamReader esr = new StreamReader(externalObjectFile, System.Text.Encoding.Default))
 				while ((s = esr.ReadLine()) != null)
 					if (s.Trim().StartsWith("sdt_map_i"))
 						sc.Add(s);
@@ -231,7 +231,7 @@ namespace EldeRen.Builder
 
 		public string GetMainName(string objName)
 		{
-			return (string)mains1[objName];
+			return (string)mainNames[objName];
 		}
 
 		public bool NotGenerateObject(string objName)
