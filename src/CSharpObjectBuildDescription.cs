@@ -553,7 +553,7 @@ namespace EldeRen.Builder
         writeConfigFile(projectName, "appsettings.Development.json", "appdev.template", "_grpc", "");
     }
 
-    public void writeConfigFile(string projectName, string projectNameWithExt, string templateName, string suffix, string subDir)
+    public void writeConfigFile(string projectName, string configFileName, string templateName, string suffix, string subDir)
     {
 
         string content = File.ReadAllText(templateName);
@@ -567,7 +567,7 @@ namespace EldeRen.Builder
             buildDir = Path.Combine(buildDir, subDir);
         }
 
-        string configFile = Path.Combine(buildDir, projectNameWithExt);
+        string configFile = Path.Combine(buildDir, configFileName);
 
         if (!Directory.Exists(buildDir))
         {
@@ -748,13 +748,13 @@ namespace EldeRen.Builder
             Directory.CreateDirectory(buildDir);
         }
 
-        buildDirName = Path.Combine(buildDir, csprojFile);
+        string projectPath = Path.Combine(buildDir, csprojFile);
 
         // Writing only when content differs keeps the csproj timestamp unchanged, so MSBuild and
         // checkTime do not see a fresh project on every run.
-        if (!FilesAreEqual_Hash(new FileInfo(buildDirName), template))
+        if (!FilesAreEqual_Hash(new FileInfo(projectPath), template))
         {
-            File.WriteAllText(buildDirName, template);
+            File.WriteAllText(projectPath, template);
         }
     }
 
